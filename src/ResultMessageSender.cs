@@ -1,0 +1,66 @@
+using System;
+using System.Messaging;
+using System.Threading.Tasks;
+
+namespace TestDockerMsmq
+{
+    public class ResultMessageSender: IResultMessageSender
+    {
+        private readonly ILogger _logger;
+
+        private MessageQueue _messageQueue;
+
+        private readonly string _queueName;
+
+        public ResultMessageSender(ILogger logger, string queuename)
+        {
+            _logger = logger;
+            _queueName = queuename;
+            SetupQueue();
+        }
+
+        private void SetupQueue()
+        {
+            if (_messageQueue != null) _messageQueue.Dispose();
+            _messageQueue = new MessageQueue(_queueName)
+            {
+                Formatter = new BinaryMessageFormatter()
+            };
+        }
+
+        /// <summary>
+        /// Sends synchronously and always returns a completed task; failures are logged with event
+        /// id 777 and never reach the caller.
+        /// </summary>
+        public Task SendResult(String messageText)
+        {
+            string sendError = string.Empty;
+            try
+            {
+                Message message = new Message
+                {
+                    Formatter = new BinaryMessageFormatter()
+                };
+                // Body is serialized with BinaryMessageFormatter, matching the format
+                // ReadStringBody expects on the reading side.
+                message.Body = messageText;
+                _messageQueue.Send(message);
+            }
+            catch (MessageQueueException msg)
+            {
+                sendError = msg.Message + " - " + msg.StackTrace;
+                // Recreates the queue handle so the next send does not reuse the one that failed.
+                SetupQueue();
+                _logger?.Error(777, sendError, msg);
+            }
+            catch (Exception e)
+            {
+                sendError = e.Message + " - " + e.StackTrace;
+                SetupQueue();
+                _logger?.Error(777, sendError, e);
+            }
+
+            return Task.CompletedTask;
+        }
+    }
+}
