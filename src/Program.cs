@@ -35,6 +35,8 @@ namespace TestDockerMsmq
                 {
                     Console.Write("Enter text to send: ");
                     input = Console.ReadLine();
+                    // End of input ends the loop too; there is no line left to send.
+                    if (input == null) break;
                     // The terminating "endsend" line is itself sent before the loop ends.
                     await _resultMessageSender.SendResult(input);
                 } while (input != "endsend");

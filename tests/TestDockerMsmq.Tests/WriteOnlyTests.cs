@@ -16,18 +16,31 @@ namespace TestDockerMsmq.Tests
         {
             const string writeQueue = @".\private$\TestDockerMsmqOut";
             QueueHelper.ReadAll(writeQueue);
+            Assert.True(RunWriteOnly("one\n{\"id\":2}\nendsend\nafter\n"));
+            Assert.Equal(new[] { "one", "{\"id\":2}", "endsend" }, QueueHelper.ReadAll(writeQueue));
+
+            // Input that ends before "endsend" ends the run after the lines it holds.
+            Assert.True(RunWriteOnly("two\n"));
+            Assert.Equal(new[] { "two" }, QueueHelper.ReadAll(writeQueue));
+        }
+
+        /// <summary>
+        /// Runs the program's entry point with /writeonly on the given input; false if it has not
+        /// returned within 30 seconds.
+        /// </summary>
+        private static bool RunWriteOnly(string lines)
+        {
             TextReader input = Console.In;
-            Console.SetIn(new StringReader("one\n{\"id\":2}\nendsend\nafter\n"));
+            Console.SetIn(new StringReader(lines));
             try
             {
-                typeof(ApiLogger).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "/writeonly" } });
+                return Task.Run(() => typeof(ApiLogger).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "/writeonly" } }))
+                    .Wait(TimeSpan.FromSeconds(30));
             }
             finally
             {
                 Console.SetIn(input);
             }
-
-            Assert.Equal(new[] { "one", "{\"id\":2}", "endsend" }, QueueHelper.ReadAll(writeQueue));
         }
 
         [Fact]
