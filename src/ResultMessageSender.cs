@@ -46,12 +46,12 @@ namespace TestDockerMsmq
                 message.Body = messageText;
                 _messageQueue.Send(message);
             }
-            catch (MessageQueueException msg)
+            catch (MessageQueueException mqe)
             {
-                sendError = msg.Message + " - " + msg.StackTrace;
+                sendError = mqe.Message + " - " + mqe.StackTrace;
                 // Recreates the queue handle so the next send does not reuse the one that failed.
                 SetupQueue();
-                _logger?.Error(777, sendError, msg);
+                _logger?.Error(777, sendError, mqe);
             }
             catch (Exception e)
             {
