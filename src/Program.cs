@@ -55,9 +55,7 @@ namespace TestDockerMsmq
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Configs\queues.json");
             using (StreamReader sr = new StreamReader(path))
             {
-                string conf = sr.ReadToEnd();
-                var settings = JsonConvert.DeserializeObject<QueueSettings>(conf);
-                return settings;
+                return JsonConvert.DeserializeObject<QueueSettings>(sr.ReadToEnd());
             }
         }
     }

@@ -64,8 +64,7 @@ namespace TestDockerMsmq
                         _message = _messageQueue.Receive(new TimeSpan(0, 0, 0, ReceiveTimeout));
                         if (_message == null) continue;
 
-                        var msg = ReadStringBody(_message);
-                        await ForwardMessage(msg);
+                        await ForwardMessage(ReadStringBody(_message));
                     }
                     catch (MessageQueueException mqe)
                     {

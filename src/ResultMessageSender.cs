@@ -34,7 +34,6 @@ namespace TestDockerMsmq
         /// </summary>
         public Task SendResult(String messageText)
         {
-            string sendError = string.Empty;
             try
             {
                 Message message = new Message
@@ -48,16 +47,14 @@ namespace TestDockerMsmq
             }
             catch (MessageQueueException mqe)
             {
-                sendError = mqe.Message + " - " + mqe.StackTrace;
                 // Recreates the queue handle so the next send does not reuse the one that failed.
                 SetupQueue();
-                _logger?.Error(777, sendError, mqe);
+                _logger?.Error(777, mqe.Message + " - " + mqe.StackTrace, mqe);
             }
             catch (Exception e)
             {
-                sendError = e.Message + " - " + e.StackTrace;
                 SetupQueue();
-                _logger?.Error(777, sendError, e);
+                _logger?.Error(777, e.Message + " - " + e.StackTrace, e);
             }
 
             return Task.CompletedTask;
